@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CharacterBubble : Bubble
+{
+    void Update()
+    {
+    }
+}
