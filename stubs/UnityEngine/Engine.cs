@@ -275,7 +275,7 @@ namespace UnityEngine
 			for (Type t = type; t != typeof(Object) && t != null; t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType))
+					if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(f.FieldType))
 						continue;
 					if (!engineType && !f.IsPublic && !f.IsDefined(typeof(SerializeField), true))
 						continue;
