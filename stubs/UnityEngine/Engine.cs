@@ -104,7 +104,11 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject g in objects)
+			{
 				g.destroyed = true;
+				foreach (Component c in g.components)
+					c.destroyed = true;
+			}
 			objects.Clear();
 			destroys.Clear();
 			prefabs.Clear();

@@ -87,6 +87,13 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
+
+		public void SendMessage(string methodName, object value)
+		{
+			foreach (Component c in owner.components.ToArray())
+				if (c is MonoBehaviour)
+					((MonoBehaviour)c).Send(methodName, value);
+		}
 	}
 
 	public class Behaviour : Component
