@@ -95,7 +95,7 @@ public class EULAPopup : MonoBehaviour
 				    fileName = "nl_eula.htm";
 				    break;
 			    case "french":
-				    fileName = "fr_pp.htm";
+				    fileName = "fr_eula.htm";
 				    break;
 			}
 

@@ -138,6 +138,8 @@ public class UIScrollList : MonoBehaviour, IUIObject
 
 	public void ScrollToItem(int index, float scrollTime)
 	{
+		if (index < 0 || index >= items.Count)
+			return;
 		scrollItem = items[index];
 		scrollFrom = ScrollPosition;
 		scrollTo = items.Count > 1 ? (float)index / (items.Count - 1) : 0f;

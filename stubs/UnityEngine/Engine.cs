@@ -159,6 +159,7 @@ namespace UnityEngine
 					if (r is System.Collections.IEnumerator)
 						mb.StartCoroutine((System.Collections.IEnumerator)r);
 				}
+			Physics2D.Step();
 			foreach (MonoBehaviour mb in behaviours)
 				if (Live(mb))
 					mb.Send("Update");
@@ -174,7 +175,6 @@ namespace UnityEngine
 			}
 			if (Tweens != null)
 				Tweens();
-			Physics2D.Step();
 			foreach (KeyValuePair<float, Object> d in destroys.ToArray())
 				if (d.Key <= time + FrameStep / 2f)
 				{

@@ -149,7 +149,7 @@ public class Bubble : MonoBehaviour
         }
     }
 
-    public void Init(int type, Sprite s)
+    public void Init(int type, Sprite s = null)
     {
         bubbleType = type;
 

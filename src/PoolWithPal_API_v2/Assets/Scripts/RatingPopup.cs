@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using DG.Tweening;
 
-using SmartLocalization;
 
 public class RatingPopup : MonoBehaviour 
 {

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class TreasureBubble : Bubble
+{
+    void Update()
+    {
+    }
+}
