@@ -40,6 +40,13 @@ namespace UnityEngine
 				Reported(line);
 		}
 
+		// As in Unity, an exception in a script is logged and the frame goes on.
+		internal static void Fault(Exception e)
+		{
+			string where = e.StackTrace == null ? "" : e.StackTrace.Split('\n')[0].Trim();
+			Report("error: " + e.GetType().Name + ": " + e.Message + " " + where);
+		}
+
 		public static void Seed(int seed)
 		{
 			random = new System.Random(seed);
@@ -120,6 +127,10 @@ namespace UnityEngine
 			Keyboard = null;
 			Tweens = null;
 			Reported = null;
+			foreach (Type t in typeof(Engine).Assembly.GetTypes())
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+					if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsInitOnly && !t.IsGenericTypeDefinition)
+						f.SetValue(null, null);
 			Physics2D.Reset();
 			time = 0f;
 		}
@@ -166,7 +177,17 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in behaviours)
 				foreach (Coroutine c in mb.routines.ToArray())
 					if (c.Ready && Live(mb))
-						c.Step();
+					{
+						try
+						{
+							c.Step();
+						}
+						catch (Exception e)
+						{
+							c.done = true;
+							Fault(e);
+						}
+					}
 			foreach (MonoBehaviour mb in behaviours)
 			{
 				mb.routines.RemoveAll(c => c.done);
@@ -174,7 +195,17 @@ namespace UnityEngine
 					mb.Send("LateUpdate");
 			}
 			if (Tweens != null)
-				Tweens();
+				foreach (Action tween in Tweens.GetInvocationList())
+				{
+					try
+					{
+						tween();
+					}
+					catch (Exception e)
+					{
+						Fault(e);
+					}
+				}
 			foreach (KeyValuePair<float, Object> d in destroys.ToArray())
 				if (d.Key <= time + FrameStep / 2f)
 				{
@@ -258,6 +289,7 @@ namespace UnityEngine
 		{
 			GameObject copy = new GameObject(g.name);
 			copy.tag = g.tag;
+			copy.layer = g.layer;
 			if (!g.activeSelf)
 				copy.SetActive(false);
 			map[g] = copy;

@@ -151,7 +151,7 @@ namespace UnityEngine
 			}
 			catch (TargetInvocationException e)
 			{
-				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+				Engine.Fault(e.InnerException);
 				return null;
 			}
 		}
@@ -211,6 +211,7 @@ namespace UnityEngine
 		[NonSerialized] internal bool isAsset;
 		[NonSerialized] bool selfActive = true;
 		public string tag = "Untagged";
+		public int layer;
 
 		public GameObject() : this("New Game Object")
 		{

@@ -101,12 +101,14 @@ namespace UnityEngine
 
 		static HashSet<Tuple<Collider2D, Collider2D>> touching = new HashSet<Tuple<Collider2D, Collider2D>>();
 		static HashSet<Tuple<Collider2D, Collider2D>> overlapping = new HashSet<Tuple<Collider2D, Collider2D>>();
+		static HashSet<Tuple<int, int>> ignored = new HashSet<Tuple<int, int>>();
 
 		internal static void Reset()
 		{
 			gravity = new Vector2(0f, -9.81f);
 			touching.Clear();
 			overlapping.Clear();
+			ignored.Clear();
 		}
 
 		static List<Collider2D> Colliders()
@@ -157,10 +159,26 @@ namespace UnityEngine
 			return a.WorldRadius - m;
 		}
 
+		// Colliders that never meet: parts of one body, two static colliders, or layers set to ignore each other.
 		static bool SameBody(Collider2D a, Collider2D b)
 		{
 			Rigidbody2D ba = a.Body;
-			return a.gameObject == b.gameObject || (ba != null && ba == b.Body);
+			Rigidbody2D bb = b.Body;
+			return a.gameObject == b.gameObject || ba == bb || ignored.Contains(Tuple.Create(a.gameObject.layer, b.gameObject.layer));
+		}
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			if (ignore)
+			{
+				ignored.Add(Tuple.Create(layer1, layer2));
+				ignored.Add(Tuple.Create(layer2, layer1));
+			}
+			else
+			{
+				ignored.Remove(Tuple.Create(layer1, layer2));
+				ignored.Remove(Tuple.Create(layer2, layer1));
+			}
 		}
 
 		internal static void Step()
