@@ -34,6 +34,9 @@ public class Game
 	{
 		output = writer;
 		output.WriteLine("  company splash (RenvoBex)");
+		// as the app starts, a device's Unity player tells the objects, once they have started, that it is not paused
+		Step(Engine.FrameStep);
+		Engine.ApplicationPause(false);
 		for (int i = 0; i < 300 && screen == null; i++)
 		{
 			Step(Engine.FrameStep);

@@ -258,7 +258,7 @@ public class PurchasePopup : MonoBehaviour
                     .AddParam("productsReceived", 
                                 new ProductBuilder().AddVirtualCurrency("krabby_patties", "PREMIUM", 
                                                                         int.Parse(this.purchaseData[this.purchaseIndex - 1, 0],
-                                                                                                        NumberStyles.AllowHexSpecifier)
+                                                                                                        NumberStyles.AllowThousands)
                                                                         )
                                 )
                     .AddParam("transactionServer", "AMAZON")
@@ -281,7 +281,7 @@ public class PurchasePopup : MonoBehaviour
         }
 
         SaveController.Instance.FinishedIAP();
-        SaveController.Instance.SetCurrentPatties(SaveController.Instance.GetCurrentPatties() + int.Parse((string)purchaseData.GetValue(purchaseIndex-1,0),NumberStyles.AllowHexSpecifier));
+        SaveController.Instance.SetCurrentPatties(SaveController.Instance.GetCurrentPatties() + int.Parse((string)purchaseData.GetValue(purchaseIndex-1,0),NumberStyles.AllowThousands));
 
         ScreenManager.Instance.HandlePurchaseYes();
 
@@ -307,7 +307,7 @@ public class PurchasePopup : MonoBehaviour
                     .AddParam("productsReceived",
                                 new ProductBuilder().AddVirtualCurrency("krabby_patties", "PREMIUM",
                                                                         int.Parse(this.purchaseData[this.purchaseIndex - 1, 0],
-                                                                                                        NumberStyles.AllowHexSpecifier)
+                                                                                                        NumberStyles.AllowThousands)
                                                                         )
                                 )
                     .AddParam("transactionServer", "GOOGLE")
@@ -447,7 +447,7 @@ public class PurchasePopup : MonoBehaviour
         yield return new WaitForSeconds(3.0f);
 
         SaveController.Instance.FinishedIAP();
-        SaveController.Instance.SetCurrentPatties(SaveController.Instance.GetCurrentPatties() + int.Parse((string)purchaseData.GetValue(purchaseIndex - 1, 0), NumberStyles.AllowHexSpecifier));
+        SaveController.Instance.SetCurrentPatties(SaveController.Instance.GetCurrentPatties() + int.Parse((string)purchaseData.GetValue(purchaseIndex - 1, 0), NumberStyles.AllowThousands));
         ScreenManager.Instance.HandlePurchaseYes();
         GetComponent<Animator>().SetBool("easeIn", false);
         yield return new WaitForSeconds(0.15f);

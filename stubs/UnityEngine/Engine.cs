@@ -311,7 +311,9 @@ namespace UnityEngine
 			for (Type t = type; t != typeof(Object) && t != null; t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
+#pragma warning disable SYSLIB0050
 					if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(f.FieldType))
+#pragma warning restore SYSLIB0050
 						continue;
 					if (!engineType && !f.IsPublic && !f.IsDefined(typeof(SerializeField), true))
 						continue;

@@ -40,6 +40,7 @@ namespace UnityEngine
 	{
 		public bool isTrigger;
 		[NonSerialized] internal bool fresh;
+		[NonSerialized] internal Rigidbody2D body;
 
 		internal Rigidbody2D Body
 		{
@@ -55,7 +56,7 @@ namespace UnityEngine
 			}
 		}
 
-		internal bool Moves { get { Rigidbody2D b = Body; return b != null && !b.isKinematic && b.transform == transform; } }
+		internal bool Moves { get { return body != null && !body.isKinematic && body.transform == transform; } }
 	}
 
 	public class CircleCollider2D : Collider2D
@@ -118,7 +119,10 @@ namespace UnityEngine
 				if (g.activeInHierarchy)
 					foreach (Component c in g.components)
 						if (c is Collider2D && ((Collider2D)c).enabled && !c.destroyed)
+						{
+							((Collider2D)c).body = ((Collider2D)c).Body;
 							list.Add((Collider2D)c);
+						}
 			return list;
 		}
 
@@ -162,9 +166,7 @@ namespace UnityEngine
 		// Colliders that never meet: parts of one body, two static colliders, or layers set to ignore each other.
 		static bool SameBody(Collider2D a, Collider2D b)
 		{
-			Rigidbody2D ba = a.Body;
-			Rigidbody2D bb = b.Body;
-			return a.gameObject == b.gameObject || ba == bb || ignored.Contains(Tuple.Create(a.gameObject.layer, b.gameObject.layer));
+			return a.gameObject == b.gameObject || (object)a.body == b.body || ignored.Contains(Tuple.Create(a.gameObject.layer, b.gameObject.layer));
 		}
 
 		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
@@ -190,7 +192,7 @@ namespace UnityEngine
 			{
 				if (!c.Moves)
 					continue;
-				Rigidbody2D b = c.Body;
+				Rigidbody2D b = c.body;
 				b.velocity = (b.velocity + (gravity + b.force * (1f / b.mass)) * dt) * 0.98f;
 				b.force = Vector2.zero;
 				b.transform.position = b.transform.position + (Vector3)(b.velocity * dt);
@@ -260,9 +262,9 @@ namespace UnityEngine
 			if (depth <= 0f)
 				return;
 			float share = both ? depth / 2f : depth;
-			Push(a.Body, n * share, n);
+			Push(a.body, n * share, n);
 			if (both)
-				Push(b.Body, n * -share, -n);
+				Push(b.body, n * -share, -n);
 		}
 
 		static void Push(Rigidbody2D body, Vector3 by, Vector3 normal)
