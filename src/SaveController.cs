@@ -649,7 +649,7 @@ public class SaveController : MonoBehaviour
 
           Sprite[] sprites = new Sprite[4];
 
-          JArray jarray = JArray.Parse(array[i]["character_bubbles"].ToString());
+          JArray jarray = JArray.Parse(array[env.id]["character_bubbles"].ToString());
           bool[] itemsPicked = new bool[jarray.Count];
           int rand = Random.Range(0, jarray.Count);
           for (int x = 0; x < jarray.Count - 1; x++)
