@@ -65,7 +65,7 @@ public class LevelUpPopup : MonoBehaviour
 		ButtonText.Text = SaveController.Instance.GetText("collect_button");
 
 		CurrentLevel.Text = (SaveController.Instance.GetLevel() + 1).ToString();
-		LevelUpBonus.Text = (SaveController.Instance.GetNextLevelBonus() * 100f) + "%";
+		LevelUpBonus.Text = (SaveController.Instance.GetNextLevelBonus() * 100f).ToString("##0") + "%";
 
 		PattyBonusText.Text = "+100 " + SaveController.Instance.GetText("krabbypatties") +"!";
 	}
