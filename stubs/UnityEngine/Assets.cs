@@ -27,10 +27,8 @@ namespace UnityEngine
 
 		public Texture mainTexture { get; set; }
 		public Vector2 mainTextureOffset { get; set; }
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
 		public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
-		public Color GetColor(string propertyName) { Color c; return colors.TryGetValue(propertyName, out c) ? c : Color.white; }
 		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
 		public float GetFloat(string propertyName) { float f; floats.TryGetValue(propertyName, out f); return f; }
 	}
@@ -73,16 +71,13 @@ namespace UnityEngine
 	{
 		public WWW(string url)
 		{
-			this.url = url;
 			if (url.StartsWith("file://") && File.Exists(url.Substring(7)))
 				text = File.ReadAllText(url.Substring(7));
 			else
 				error = "Could not resolve host: no network";
 		}
 
-		public string url { get; private set; }
 		public string error { get; private set; }
 		public string text { get; private set; }
-		public bool isDone { get { return true; } }
 	}
 }

@@ -97,6 +97,5 @@ namespace UnityEngine
 		Dictionary<string, bool> bools = new Dictionary<string, bool>();
 
 		public void SetBool(string name, bool value) { bools[name] = value; }
-		public bool GetBool(string name) { bool b; bools.TryGetValue(name, out b); return b; }
 	}
 }
