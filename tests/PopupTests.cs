@@ -68,7 +68,8 @@ public class PopupTests
 		}
 	}
 
-	// the hidden buttons of My Stats and of the round add only once the main menu's hidden button turned cheats on
+	// the hidden buttons of My Stats and of the round add only once the main menu's hidden button turned cheats on,
+	// and its label says so
 	[Fact]
 	public void CheatButtonsAddOnlyWithCheatsOn()
 	{
@@ -78,7 +79,8 @@ public class PopupTests
 			string o = p.Do("tap Menu\ntap MyStats\ntap AddKrabbyPattyCheat\ntap AddLevelCheat\nshow\ntap Close");
 			Assert.Equal("600", Text(o, "MyStats/KrabbyPattyAmount"));
 			Assert.Equal("1", Text(o, "MyStats/CurrentLevelText"));
-			o = p.Do("tap Cheats\ntap MyStats\ntap AddKrabbyPattyCheat\ntap AddLevelCheat\nshow\ntap Close\ntap Close");
+			o = p.Do("tap Cheats\nshow\ntap MyStats\ntap AddKrabbyPattyCheat\ntap AddLevelCheat\nshow\ntap Close\ntap Close");
+			Assert.Equal("Cheats On", Text(o, "MainMenu/CheatsText"));
 			Assert.Equal("10600", Text(o, "MyStats/KrabbyPattyAmount"));
 			Assert.Equal("2", Text(o, "MyStats/CurrentLevelText"));
 			Assert.Contains("\"patties\": 10600", p.Save);
@@ -90,38 +92,26 @@ public class PopupTests
 		}
 	}
 
-	// a pack goes to the store; unpaid, the popup closes and the No Wi-Fi popup tells of the shop
+	// a pack goes to the store; unpaid, the product is given back, the popup closes, the No Wi-Fi popup tells
+	// of the shop and the patties stay; the popup is left ready for the next purchase, which fails once too
 	[Fact]
 	public void BuyingAPackAsksTheStoreAndUnpaidShowsTheStoresNoWifi()
-	{
-		GoogleIAB.Purchases.Clear();
-		using (Play p = new Play())
-		{
-			p.ToPlayerScreen();
-			string o = p.Do("tap KrabbyPattyAdd\ntap 2\nshow");
-			Assert.Equal(new[] { "com.brimevex.bubbleparty.krabbypattypack2" }, GoogleIAB.Purchases);
-			Assert.Contains("popup Purchase closes", o);
-			Assert.Equal((string)Languages["english"]["no_wifi_body_IAP"], Text(o, "NoWifi/Body"));
-			Assert.Contains("patties: 600", o);
-		}
-	}
-
-	// a failed purchase gives back the product, leaves the patties, and leaves the popup ready for the next one
-	[Fact]
-	public void FailedPurchaseLeavesThePattiesAndTheNextPurchaseFailsOnce()
 	{
 		GoogleIAB.Purchases.Clear();
 		GoogleIAB.Consumed.Clear();
 		using (Play p = new Play())
 		{
 			p.ToPlayerScreen();
-			p.Do("tap KrabbyPattyAdd\ntap 1\ntap Close");
-			string o = p.Do("tap KrabbyPattyAdd\ntap 3\nshow");
+			string o = p.Do("tap KrabbyPattyAdd\ntap 1\nshow\ntap Close");
+			Assert.Contains("popup Purchase closes", o);
+			Assert.Equal((string)Languages["english"]["no_wifi_body_IAP"], Text(o, "NoWifi/Body"));
+			o = p.Do("tap KrabbyPattyAdd\ntap 3\nshow");
 			string[] asked = { "com.brimevex.bubbleparty.krabbypattiespack1", "com.brimevex.bubbleparty.krabbypattypack3" };
 			Assert.Equal(asked, GoogleIAB.Purchases);
 			Assert.Equal(asked, GoogleIAB.Consumed);
 			Assert.Single(Regex.Matches(o, "popup NoWifi opens"));
 			Assert.Contains("popups: NoWifi\n", o.Replace("\r", ""));
+			Assert.Contains("patties: 600", o);
 			Assert.Contains("\"patties\": 600", p.Save);
 		}
 	}

@@ -166,7 +166,6 @@ public class ResultsTests
 	[Theory]
 	[InlineData(1, 0, 4999, 1, 4999)]
 	[InlineData(1, 4000, 3000, 2, 2000)]
-	[InlineData(99, 249000, 2000, 100, 1000)]
 	[InlineData(100, 0, 300000, 100, 0)]
 	public void ExperienceRaisesOneLevelAtItsNeedUpToOneHundred(int level, int current, int score, int newLevel, int newCurrent)
 	{

@@ -518,7 +518,8 @@ public class RoundTests
 		}
 	}
 
-	// the other power players, each with the meter filled as popping their bubbles fills it
+	// the other power players, each with the meter filled by GameplayUIManager.UpdateScore, called as for
+	// a chain of the player's bubbles (type 11) as long as its activation asks
 	[Theory]
 	[InlineData("Patrick")]
 	[InlineData("Sandy")]

@@ -1,7 +1,6 @@
 // Stands in for ClockStone's Audio Toolkit (AudioController, AudioObject). No sound is made; the
-// controller keeps what plays, for the game's IsPlaying checks and for the start and the tests:
-// AudioController.Playing (every sound playing, music too), AudioController.Music (the one music),
-// CategoryVolumes and PausedCategories.
+// controller keeps what plays, for the game's IsPlaying checks: Playing (every sound playing, music
+// too) and Music (the one music). Category volumes and pauses are taken and change nothing.
 // The clips' lengths are not known here. A sound named "..._loop" and the music play until they
 // are stopped; any other sound is a one-shot, heard in the frame it starts (after its delay, if it
 // has one): it ends at the next Engine.Tweens step, so a check made later in that frame still
@@ -24,8 +23,6 @@ public static class AudioController
 {
 	public static List<AudioObject> Playing = new List<AudioObject>();
 	public static AudioObject Music;
-	public static Dictionary<string, float> CategoryVolumes = new Dictionary<string, float>();
-	public static HashSet<string> PausedCategories = new HashSet<string>();
 
 	public static AudioObject Play(string audioID)
 	{
@@ -80,17 +77,14 @@ public static class AudioController
 
 	public static void SetCategoryVolume(string name, float volume)
 	{
-		CategoryVolumes[name] = volume;
 	}
 
 	public static void PauseCategory(string categoryName, float fadeOut)
 	{
-		PausedCategories.Add(categoryName);
 	}
 
 	public static void UnpauseCategory(string categoryName, float fadeIn)
 	{
-		PausedCategories.Remove(categoryName);
 	}
 
 	static void FadeOut(AudioObject sound, float fadeOutLength)

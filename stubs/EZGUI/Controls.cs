@@ -44,7 +44,6 @@ public class UIButton : MonoBehaviour, IUIListObject
 public class UISlider : MonoBehaviour, IUIObject
 {
 	float sliderValue;
-	EZInputDelegate inputDelegate;
 	EZValueChangedDelegate changeDelegate;
 
 	public float Value
@@ -65,15 +64,9 @@ public class UISlider : MonoBehaviour, IUIObject
 		changeDelegate += del;
 	}
 
+	// IUIObject's: the start moves a slider by Value, never by a touch
 	public void AddInputDelegate(EZInputDelegate del)
 	{
-		inputDelegate += del;
-	}
-
-	public void OnInput(ref POINTER_INFO ptr)
-	{
-		if (inputDelegate != null)
-			inputDelegate(ref ptr);
 	}
 }
 

@@ -1,5 +1,6 @@
 // Stands in for EZ GUI's SpriteText: a text drawn with a bitmap font. Nothing is drawn here; it
-// keeps its text, colour, character spacing, character size and font for the start (host/) to show.
+// keeps its text, which the start (host/) shows, its colour, which the game reads back, and its
+// character spacing. A new size or font is taken and changes nothing.
 using UnityEngine;
 
 public class SpriteText : MonoBehaviour
@@ -7,9 +8,6 @@ public class SpriteText : MonoBehaviour
 	public string Text { get; set; } = "";
 	public Color Color { get; set; } = Color.white;
 	public float CharacterSpacing { get; set; } = 1f;
-	public float CharacterSize { get; private set; } = 1f;
-	public TextAsset Font { get; private set; }
-	public Material FontMaterial { get; private set; }
 
 	public void SetColor(Color c)
 	{
@@ -18,12 +16,9 @@ public class SpriteText : MonoBehaviour
 
 	public void SetFont(TextAsset newFont, Material fontMaterial)
 	{
-		Font = newFont;
-		FontMaterial = fontMaterial;
 	}
 
 	public void SetCharacterSize(float size)
 	{
-		CharacterSize = size;
 	}
 }

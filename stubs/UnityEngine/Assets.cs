@@ -66,18 +66,14 @@ namespace UnityEngine
 		}
 	}
 
-	// No network here: an http address ends in an error; a file address reads the file.
+	// No network here: an address ends in an error.
 	public class WWW
 	{
 		public WWW(string url)
 		{
-			if (url.StartsWith("file://") && File.Exists(url.Substring(7)))
-				text = File.ReadAllText(url.Substring(7));
-			else
-				error = "Could not resolve host: no network";
+			error = "Could not resolve host: no network";
 		}
 
 		public string error { get; private set; }
-		public string text { get; private set; }
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's device and player statics (Time, Input, Touch, Gyroscope, Screen,
 // SystemInfo, Application, Debug, TouchScreenKeyboard): their values come from Engine's settings
-// and the input the host gives.
+// and the input the host gives. The gyroscope reports no turn, and Debug.Log writes nowhere.
 using System;
 using System.IO;
 
@@ -37,7 +37,7 @@ namespace UnityEngine
 	public class Gyroscope
 	{
 		public bool enabled { get; set; }
-		public Vector3 rotationRateUnbiased { get { return Engine.GyroRate; } }
+		public Vector3 rotationRateUnbiased { get { return Vector3.zero; } }
 	}
 
 	public static class Input
@@ -94,7 +94,6 @@ namespace UnityEngine
 	{
 		public static void Log(object message)
 		{
-			Engine.Logged.Add(message == null ? "Null" : message.ToString());
 		}
 	}
 

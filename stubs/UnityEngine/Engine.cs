@@ -16,11 +16,9 @@ namespace UnityEngine
 		public static int ScreenWidth = 640;
 		public static int ScreenHeight = 960;
 		public static Vector3 Acceleration;
-		public static Vector3 GyroRate;
 		public static List<string> OpenedUrls = new List<string>();
 		public static bool QuitRequested;
 		public static TouchScreenKeyboard Keyboard;
-		public static List<string> Logged = new List<string>();
 
 		public static event Action Tweens;
 		public static event Action<string> Reported;
@@ -86,11 +84,6 @@ namespace UnityEngine
 			touches.Add(new Touch(fingerId, phase, screenPos));
 		}
 
-		public static void NoTouch()
-		{
-			touches.Clear();
-		}
-
 		public static void PressKey(KeyCode key)
 		{
 			keysDown.Add(key);
@@ -100,12 +93,6 @@ namespace UnityEngine
 		{
 			foreach (MonoBehaviour mb in ActiveBehaviours())
 				mb.Send("OnApplicationPause", paused);
-		}
-
-		public static void Run(float seconds)
-		{
-			for (float t = 0f; t < seconds - FrameStep / 2f; t += FrameStep)
-				Frame();
 		}
 
 		public static void Reset()
@@ -122,7 +109,6 @@ namespace UnityEngine
 			touches.Clear();
 			keysDown.Clear();
 			OpenedUrls.Clear();
-			Logged.Clear();
 			QuitRequested = false;
 			Keyboard = null;
 			Tweens = null;

@@ -213,10 +213,6 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -319,11 +315,6 @@ namespace UnityEngine
 				}
 			}
 			return default(T);
-		}
-
-		public static GameObject Find(string name)
-		{
-			return Engine.objects.Find(g => g.name == name && g.activeInHierarchy);
 		}
 
 		public static GameObject FindGameObjectWithTag(string tag)
@@ -445,7 +436,6 @@ namespace UnityEngine
 
 	public class Coroutine
 	{
-		internal IEnumerator routine;
 		internal string methodName;
 		internal bool done;
 		Stack<IEnumerator> stack = new Stack<IEnumerator>();

@@ -1,7 +1,8 @@
 // Stand-in for Unity's rendering components (Camera, Renderer, SpriteRenderer, MeshRenderer,
-// LineRenderer, ParticleSystem, Animator): nothing is drawn; they keep the state the game sets,
-// which the host prints. The camera is orthographic and maps screen pixels to world units.
-using System.Collections.Generic;
+// LineRenderer, ParticleSystem, Animator): nothing is drawn. Renderers keep the state the game sets
+// and reads back (the host names a bubble by its sprite); a line's points, a particle system's
+// playing and an animator's values are taken and change nothing. The camera is orthographic and
+// maps screen pixels to world units.
 
 namespace UnityEngine
 {
@@ -73,29 +74,22 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		public Vector3[] positions = new Vector3[2];
-
 		public void SetPosition(int index, Vector3 position)
 		{
-			positions[index] = position;
 		}
 	}
 
 	public class ParticleSystem : Component
 	{
 		public float startSize = 1f;
-		public bool isPlaying;
-		public bool isPaused;
 
-		public void Play() { isPlaying = true; isPaused = false; }
-		public void Stop() { isPlaying = false; isPaused = false; }
-		public void Pause() { isPaused = true; }
+		public void Play() { }
+		public void Stop() { }
+		public void Pause() { }
 	}
 
 	public class Animator : Behaviour
 	{
-		Dictionary<string, bool> bools = new Dictionary<string, bool>();
-
-		public void SetBool(string name, bool value) { bools[name] = value; }
+		public void SetBool(string name, bool value) { }
 	}
 }
