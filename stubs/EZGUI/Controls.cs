@@ -64,7 +64,7 @@ public class UISlider : MonoBehaviour, IUIObject
 		changeDelegate += del;
 	}
 
-	// IUIObject's: the start moves a slider by Value, never by a touch
+	// IUIObject asks for it; no touch reaches a slider
 	public void AddInputDelegate(EZInputDelegate del)
 	{
 	}
