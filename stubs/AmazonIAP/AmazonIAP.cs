@@ -39,7 +39,7 @@ public class AmazonIAPManager : MonoBehaviour
 
 public class AmazonReceipt
 {
-    public string sku { get; private set; }
-    public string type { get; private set; }
-    public string token { get; private set; }
+    public string sku { get; }
+    public string type { get; }
+    public string token { get; }
 }
