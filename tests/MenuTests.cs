@@ -50,6 +50,21 @@ public class MenuTests
 		}
 	}
 
+	// the back key pressed twice as the patty gift shows closes it once, with the gift given once
+	[Fact]
+	public void PattyGiftIsGivenOnceWhenBackIsPressedTwice()
+	{
+		using (Play p = new Play())
+		{
+			p.Do("tap Play\ntap Yes");
+			Engine.PressKey(KeyCode.Escape);
+			Engine.Frame();
+			Engine.PressKey(KeyCode.Escape);
+			Assert.Contains("popup PattyGift closes", p.Do("wait 1"));
+			Assert.Equal(600, (int)JObject.Parse(p.Save)["patties"]);
+		}
+	}
+
 	[Fact]
 	public void EnvironmentScreenInfoBackAndChoose()
 	{

@@ -38,8 +38,9 @@ public class HighScorePopup : MonoBehaviour
 	
 	private void Update()
 	{
-		if (Input.GetKeyDown(KeyCode.Escape))
+		if (!buttonLocked && Input.GetKeyDown(KeyCode.Escape))
 		{
+			buttonLocked = true;
 			StartCoroutine(HandleCloseClicked());
 		}
 	}
@@ -71,13 +72,13 @@ public class HighScorePopup : MonoBehaviour
 					.AddParam("reward", new DeltaDNA.EventBuilder()
 				          .AddParam("rewardProducts", new DeltaDNA.ProductBuilder()
 				                    .AddVirtualCurrency("krabby_patties", "PREMIUM", 50)
-				                    .AddItem("New High Score", "Weekly", allHigh)
+				                    .AddItem("New High Score", "Weekly", weekHigh)
 				                    )
 				          .AddParam("rewardName", "High Score Krabby Patties")
 				          )
 					.AddParam ("achievementName", "Weekly High Score Reached")
-					.AddParam ("userScore", allHigh)
-					.AddParam ("achievementID", allHigh.ToString("#,##0"))
+					.AddParam ("userScore", weekHigh)
+					.AddParam ("achievementID", weekHigh.ToString("#,##0"))
 					.AddParam ("userLevel", SaveController.Instance.GetLevel())
 					.AddParam ("userXP", SaveController.Instance.GetCurrentPatties());
 					DeltaDNA.SDK.Instance.TriggerEvent("achievement", rewardSummary);
@@ -95,16 +96,19 @@ public class HighScorePopup : MonoBehaviour
 					.AddParam("reward", new DeltaDNA.EventBuilder()
 				          .AddParam("rewardProducts", new DeltaDNA.ProductBuilder()
 				                    .AddVirtualCurrency("krabby_patties", "PREMIUM", 75)
-				                    .AddItem("New High Score", "Monthly", allHigh)
+				                    .AddItem("New High Score", "Monthly", monthHigh)
 				                    )
 				          .AddParam("rewardName", "High Score Krabby Patties")
 				          )
 					.AddParam ("achievementName", "Monthly High Score Reached")
-					.AddParam ("userScore", allHigh)
-					.AddParam ("achievementID", allHigh.ToString("#,##0"))
+					.AddParam ("userScore", monthHigh)
+					.AddParam ("achievementID", monthHigh.ToString("#,##0"))
 					.AddParam ("userLevel", SaveController.Instance.GetLevel())
 					.AddParam ("userXP", SaveController.Instance.GetCurrentPatties());
 					DeltaDNA.SDK.Instance.TriggerEvent("achievement", rewardSummary);
+
+					string balance = SaveController.Instance.GetText("krabbypatties");
+					PattyBonusText.Text = "+75 " + balance + "!";
 				}
 		if (newHighScoreType == 2)
 		{

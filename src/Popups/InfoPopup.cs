@@ -49,6 +49,7 @@ public class InfoPopup : MonoBehaviour
 		string item = ScreenManager.Instance.GetInfoItem();
 
 		if (isPlayer) {
+			sprites = maxSprites;
 			for(int i = 0; i<Sprite.Length; i++){
 				Sprite[i].sprite = Resources.Load<UnityEngine.Sprite>("Choose_PowerPlayer_" + item);
 			}
@@ -100,8 +101,9 @@ public class InfoPopup : MonoBehaviour
 
 	private void Update()
 	{
-		if (Input.GetKeyDown(KeyCode.Escape))
+		if (!buttonLocked && Input.GetKeyDown(KeyCode.Escape))
 		{
+			buttonLocked = true;
 			StartCoroutine(HandleCloseClicked());
 		}
 

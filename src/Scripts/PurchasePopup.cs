@@ -161,7 +161,10 @@ public class PurchasePopup : MonoBehaviour
 	void Update()
     {
         if (!buttonLocked && !doingGoogleIAP && Input.GetKeyDown(KeyCode.Escape))
+        {
+            buttonLocked = true;
             StartCoroutine(HandleCloseClicked());
+        }
     }
 	
 	void PurchaseDelegate(ref POINTER_INFO ptr) 

@@ -12,7 +12,7 @@ namespace UnityEngine
 
 	public enum SystemLanguage { English, Dutch, French, German, Unknown }
 
-	public enum TouchScreenKeyboardType { Default, NumberPad }
+	public enum TouchScreenKeyboardType { Default, NumberPad, EmailAddress }
 
 	public static class Time
 	{

@@ -59,8 +59,9 @@ public class MyStatsPopup : MonoBehaviour
 
 	void Update () 
 	{
-		if (Input.GetKeyDown(KeyCode.Escape))
+		if (!buttonLocked && Input.GetKeyDown(KeyCode.Escape))
 		{
+			buttonLocked = true;
 			StartCoroutine(HandleCloseClicked());
 		}
 	}

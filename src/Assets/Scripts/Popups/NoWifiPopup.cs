@@ -32,8 +32,9 @@ public class NoWifiPopup : MonoBehaviour
 	
 	void Update () 
 	{
-		if (Input.GetKeyDown(KeyCode.Escape))
+		if (!buttonLocked && Input.GetKeyDown(KeyCode.Escape))
 		{
+			buttonLocked = true;
 			StartCoroutine(HandleCloseClicked());
 		}
 	}

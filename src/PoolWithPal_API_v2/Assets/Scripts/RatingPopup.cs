@@ -375,7 +375,7 @@ public class RatingPopup : MonoBehaviour
             EmailText.Text = string.Empty;
             EmailText.SetColor(new Color(0f, 0f, 0f));
         }
-        emailKeyboard = TouchScreenKeyboard.Open(EmailText.Text, TouchScreenKeyboardType.Default);
+        emailKeyboard = TouchScreenKeyboard.Open(EmailText.Text, TouchScreenKeyboardType.EmailAddress);
     }
     #endregion
 

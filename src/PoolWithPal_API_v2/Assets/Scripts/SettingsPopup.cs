@@ -61,8 +61,9 @@ public class SettingsPopup : MonoBehaviour
 
     void Update()
     {
-        if (Input.GetKeyDown(KeyCode.Escape))
+        if (!buttonLocked && Input.GetKeyDown(KeyCode.Escape))
         {
+            buttonLocked = true;
             StartCoroutine(HandleCloseClicked());
         }
     }

@@ -50,8 +50,9 @@ public class LevelUpPopup : MonoBehaviour
 	}
 	void Update()
 	{
-		if(Input.GetKeyDown(KeyCode.Escape))
+		if(!buttonLocked && Input.GetKeyDown(KeyCode.Escape))
 		{
+		buttonLocked = true;
 		StartCoroutine(HandleCloseClicked());
 		}
 	}
@@ -67,7 +68,7 @@ public class LevelUpPopup : MonoBehaviour
 		CurrentLevel.Text = (SaveController.Instance.GetLevel() + 1).ToString();
 		LevelUpBonus.Text = (SaveController.Instance.GetNextLevelBonus() * 100f).ToString("##0") + "%";
 
-		PattyBonusText.Text = "+100 " + SaveController.Instance.GetText("krabbypatties") +"!";
+		PattyBonusText.Text = "+" + PattyBonus + " " + SaveController.Instance.GetText("krabbypatties") +"!";
 	}
 
 	//--------- Menu Button Delegates

@@ -179,8 +179,9 @@ public class MainMenuPopup : MonoBehaviour
 
 	void Update()
 	{
-		if(Input.GetKeyDown(KeyCode.Escape))
+		if(!buttonLocked && Input.GetKeyDown(KeyCode.Escape))
 		{
+		buttonLocked = true;
 		StartCoroutine(HandleCloseClicked());
 		}
 	}
@@ -198,7 +199,7 @@ public class MainMenuPopup : MonoBehaviour
 		}
 		else if(ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP || ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF)
 		{
-			if(buttonPressed)
+			if(buttonPressed && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP))
 			{
 			buttonPressed = false;
 			buttonLocked = true;
@@ -234,7 +235,7 @@ public class MainMenuPopup : MonoBehaviour
 						AudioController.Play("sfx_general_button");
 					}
 					else if (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP || ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF) {
-						if (buttonPressed) {
+						if (buttonPressed && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP)) {
 								buttonPressed = false;
 								buttonLocked = true;
 				
@@ -280,7 +281,7 @@ public class MainMenuPopup : MonoBehaviour
 		}
 		else if(ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP || ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF)
 		{
-			if(buttonPressed)
+			if(buttonPressed && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP))
 			{
 				buttonPressed = false;
 				buttonLocked = true;
@@ -319,7 +320,7 @@ public class MainMenuPopup : MonoBehaviour
 		}
 		else if(ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP || ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF)
 		{
-			if(buttonPressed)
+			if(buttonPressed && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP))
 			{
 				buttonPressed = false;
 				buttonLocked = true;
@@ -357,7 +358,7 @@ public class MainMenuPopup : MonoBehaviour
 		}
 		else if(ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP || ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF)
 		{
-			if(buttonPressed)
+			if(buttonPressed && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP))
 			{
 				buttonPressed = false;
 				buttonLocked = true;
@@ -394,7 +395,7 @@ public class MainMenuPopup : MonoBehaviour
 		}
 		else if(ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP || ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF)
 		{
-			if(buttonPressed)
+			if(buttonPressed && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP))
 			{
 				buttonPressed = false;
 				buttonLocked = true;
@@ -431,7 +432,7 @@ public class MainMenuPopup : MonoBehaviour
 		}
 		else if(ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP || ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF)
 		{
-			if(buttonPressed)
+			if(buttonPressed && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP))
 			{
 				buttonPressed = false;
 				buttonLocked = true;
@@ -469,7 +470,7 @@ public class MainMenuPopup : MonoBehaviour
 		}
 		else if(ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP || ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF)
 		{
-			if(buttonPressed)
+			if(buttonPressed && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP))
 			{
 				buttonPressed = false;
 				buttonLocked = true;
@@ -540,7 +541,7 @@ public class MainMenuPopup : MonoBehaviour
 		}
 		else if(ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP || ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF)
 		{
-			if(buttonPressed)
+			if(buttonPressed && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP))
 			{
 				buttonPressed = false;
 				buttonLocked = true;
@@ -581,7 +582,7 @@ public class MainMenuPopup : MonoBehaviour
 			}
 			else if(ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP || ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE_OFF || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF)
 			{
-				if(buttonPressed)
+				if(buttonPressed && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP))
 				{
 					buttonPressed = false;
 					buttonLocked = true;

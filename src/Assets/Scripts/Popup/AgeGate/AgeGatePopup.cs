@@ -36,12 +36,13 @@ public class AgeGatePopup : MonoBehaviour
 	
 	void Update()
 	{
-		if (Input.GetKeyDown(KeyCode.Escape))
+		if (!buttonLocked && Input.GetKeyDown(KeyCode.Escape))
 		{
+			buttonLocked = true;
 			StartCoroutine(HandleCloseClicked());
 		}
 
-		if (!restartingWrongAnswer)
+		if (!restartingWrongAnswer && !buttonLocked)
 		{
 			if (Input.GetKeyDown(KeyCode.Alpha1)) currentAnswer += 1;
 			if (Input.GetKeyDown(KeyCode.Alpha2)) currentAnswer += 2;
@@ -69,6 +70,7 @@ public class AgeGatePopup : MonoBehaviour
 			{
 				if (System.Convert.ToInt32(currentAnswer) == rand * rand2)
 				{
+					buttonLocked = true;
 					StartCoroutine(HandleConfirmedAnswer());
 				}
 				else if (currentAnswer.Length >= 2)
@@ -175,6 +177,7 @@ public class AgeGatePopup : MonoBehaviour
 		}
 		else
 		{
+			buttonLocked = true;
 			StartCoroutine(HandleCloseClicked());
 		}
 	}

@@ -27,8 +27,9 @@ public class ConfirmExitPopup : MonoBehaviour
 
 	void Update()
 	{
-		if (Input.GetKeyDown(KeyCode.Escape))
+		if (!buttonLocked && Input.GetKeyDown(KeyCode.Escape))
 		{
+			buttonLocked = true;
 			StartCoroutine(HandleNoClicked());
 		}
 	}

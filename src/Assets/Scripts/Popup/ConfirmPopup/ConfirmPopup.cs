@@ -28,8 +28,9 @@ public class ConfirmPopup : MonoBehaviour
 
 	void Update()
 	{
-		if (Input.GetKeyDown(KeyCode.Escape))
+		if (!buttonLocked && Input.GetKeyDown(KeyCode.Escape))
 		{
+			buttonLocked = true;
 			StartCoroutine(HandleNoClicked());
 		}
 	}

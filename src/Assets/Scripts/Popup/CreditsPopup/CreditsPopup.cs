@@ -34,8 +34,9 @@ public class CreditsPopup : MonoBehaviour
 	
 	void Update()
 	{
-		if (Input.GetKeyDown(KeyCode.Escape))
+		if (!buttonLocked && Input.GetKeyDown(KeyCode.Escape))
 		{
+			buttonLocked = true;
 			StartCoroutine(HandleCloseClicked());
 		}
 
