@@ -15,7 +15,7 @@ public class TextColorChanger : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		timer += Time.deltaTime;
-		if(text.Color.r == 1f && text.Color.g < 1f)
+		if(text.Color.r == 1f && text.Color.g < 1f && text.Color.b == 0)
 		{
 			text.Color = new Color(1f, Mathf.Lerp(0,1f,timer/maxColorChangeTime), 0, text.Color.a);
 			if(timer >= maxColorChangeTime)
@@ -55,7 +55,7 @@ public class TextColorChanger : MonoBehaviour {
 				timer = 0f;
 			}
 		}
-		else if(text.Color.b > 1f && text.Color.r == 1f)
+		else if(text.Color.b > 0 && text.Color.r == 1f)
 		{
 			text.Color = new Color(1f, 0, Mathf.Lerp(1f,0f,timer/maxColorChangeTime), text.Color.a);
 			if(timer >= maxColorChangeTime)

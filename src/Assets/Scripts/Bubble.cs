@@ -171,7 +171,7 @@ public class Bubble : MonoBehaviour
         {
             DOTween.To(() => spriteRenderer.color, x => spriteRenderer.color = x, new Color(1f, 1f, 1f, .5f), .15f);
             spriteRenderer.transform.localScale = new Vector3(1f, 1f, 1f);
-            DOTween.To(() => highlighter.color, x => highlighter.color = x, new Color(.5f, 1f, 894f, 1f), .15f);
+            DOTween.To(() => highlighter.color, x => highlighter.color = x, new Color(.5f, 1f, .894f, 1f), .15f);
         }
     }
 
@@ -179,7 +179,7 @@ public class Bubble : MonoBehaviour
     {
         DOTween.To(() => spriteRenderer.color, x => spriteRenderer.color = x, new Color(1f, 1f, 1f, .5f), .15f);
         spriteRenderer.transform.localScale = new Vector3(1.1f, 1.1f, 1.1f);
-        DOTween.To(() => highlighter.color, x => highlighter.color = x, new Color(.5f, 1f, 894f, 1f), .15f);
+        DOTween.To(() => highlighter.color, x => highlighter.color = x, new Color(.5f, 1f, .894f, 1f), .15f);
     }
 
     public virtual void UnselectedBubble()
@@ -192,7 +192,7 @@ public class Bubble : MonoBehaviour
             }
             DOTween.To(() => spriteRenderer.color, x => spriteRenderer.color = x, new Color(1f, 1f, 1f, 1f), .15f);
             spriteRenderer.transform.localScale = new Vector3(1f, 1f, 1f);
-            DOTween.To(() => highlighter.color, x => highlighter.color = x, new Color(.5f, 1f, 894f, 0f), .15f);
+            DOTween.To(() => highlighter.color, x => highlighter.color = x, new Color(.5f, 1f, .894f, 0f), .15f);
         }
     }
 
@@ -341,6 +341,12 @@ public class Bubble : MonoBehaviour
         {
             blinkTween2.Kill();
             blinkTween2 = null;
+        }
+
+        if (volcanoTween != null)
+        {
+            volcanoTween.Kill();
+            volcanoTween = null;
         }
 
         neighbors.Clear();

@@ -446,7 +446,7 @@ public class GameplayUIManager : MonoBehaviour {
 		GameObject multiplierScore = (GameObject) Instantiate(MultiplierScore);
 		multiplierScore.transform.position = LevelProgressBar.transform.position + new Vector3(0f, 0f, -4f);
 		
-		multiplierScore.GetComponent<SpriteText>().Text = SaveController.Instance.GetLevelKrabbyPatties().ToString("#,##0");
+		multiplierScore.GetComponent<SpriteText>().Text = krabbyPattyHighScoreBonuses[highScoreWinningsIndex].ToString("#,##0");
 		multiplierScore.transform.DOMove(multiplierScore.transform.position + new Vector3(0f, 0.5f, 0f), 1f);
 		multiplierScore.transform.DOScale(new Vector3(0.75f, 0.75f, 0.75f), 0.25f);
 		SpriteText st = multiplierScore.GetComponent<SpriteText>();

@@ -398,6 +398,10 @@ public class BubbleManager : MonoBehaviour
 						b.transform.name = "0";
 						currentType = b.GetBubbleType();
 					}
+					else
+					{
+						return;
+					}
 					GameObject dot = (GameObject)Instantiate(SelectionDot);
 					if(selectedKrabbyPatty)
 					{
@@ -594,7 +598,7 @@ public class BubbleManager : MonoBehaviour
 			{
 				if(timeWaited <= undoWaitTime)
 				{
-					timeWaited += Time.time;
+					timeWaited += Time.deltaTime * 1000f;
 				}
 				else
 				{
@@ -1266,12 +1270,16 @@ public class BubbleManager : MonoBehaviour
 							multiplierPos[multiplierPos.Count - 1] = b.transform.position;
 							isTreasureBubble = false;
 						}
-						else if(b is PowerUpBubble)
+						else if(b is PowerUpBubble && !((PowerUpBubble)b).GetSandyBubble())
 						{
 							if(isPowerupBubble > 0)
 							{
 								isPowerupBubble -= 1;
 							}
+						}
+						else if(b is DangerBubble)
+						{
+							currentDangerBubbles--;
 						}
 						
 						planktonBubbles[planktonBubbles.Count - 1].Add(b);
@@ -1298,7 +1306,7 @@ public class BubbleManager : MonoBehaviour
 				counter++;
 				totalCounter++;
 			}
-			gameplayUIManager.UpdateScore(counter, types[i], multiplier[i], krabbyPatty[i], 0, multiplierPos[i], Vector3.zero);
+			gameplayUIManager.UpdateScore(counter, types[i], multiplier[i], krabbyPatty[i], 0, multiplierPos[i], krabbyPattyPos[i]);
 		}
 
 		for(int i = 0; i < totalCounter; i++)
