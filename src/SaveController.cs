@@ -492,7 +492,7 @@ public class SaveController : MonoBehaviour
           {
                save["weekly"] = 0;
           }
-          if (lastTime.Month != now.Month)
+          if (lastTime.Month != now.Month || lastTime.Year != now.Year)
           {
                save["monthly"] = 0;
           }

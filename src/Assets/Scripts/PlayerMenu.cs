@@ -610,7 +610,7 @@ public class PlayerMenu : MonoBehaviour
 			var productsSpent = new DeltaDNA.ProductBuilder()
 				.AddVirtualCurrency("krabby_patties", "PREMIUM", Players[CurrentItem].cost);
 			var productsReceived = new DeltaDNA.ProductBuilder()
-				.AddItem(Players[CurrentItem].name, "CHARACTER", Players[CurrentItem].id);
+				.AddItem(Players[CurrentItem].name, "CHARACTER", 1);
 			var @eventBuilder = new DeltaDNA.EventBuilder()
 				.AddParam("productsSpent", productsSpent)
 					.AddParam("productsReceived", productsReceived)
@@ -639,7 +639,7 @@ public class PlayerMenu : MonoBehaviour
 			AudioController.Play("sfx_unlocked");
 			UnlockParticle.Play ();
 			UnlockText.transform.DOScale (Vector3.one, 0.5f);
-			UnlockText.Color = new Color (255f, 255f, 255f);
+			UnlockText.Color = new Color (1f, 1f, 1f);
 			DOTween.To(() => UnlockText.Color, x => UnlockText.Color = x, new Color(1f, 1f, 1f, 1f), 0.5f);
 			DOTween.To(() => UnlockText.Color, x => UnlockText.Color = x, new Color(1f, 1f, 1f, 0f), 0.25f).SetDelay(1f).OnComplete (() => {
 				FinishedUnlockParticle ();

@@ -196,7 +196,7 @@ public class SplashScreen : MonoBehaviour
 			{
 				case POINTER_INFO.INPUT_EVENT.PRESS:
 					MoreNickButton.transform.localScale = MoreNickButtonScale * 0.8f;
-					PlayButton.transform.DOKill();
+					MoreNickButton.transform.DOKill();
 					buttonPressed = true;
 					AudioController.Play("sfx_play_button");
 					break;
@@ -231,7 +231,7 @@ public class SplashScreen : MonoBehaviour
 			{
 				case POINTER_INFO.INPUT_EVENT.PRESS:
 					PrivacyButton.transform.localScale = PrivacyButtonScale * 0.8f;
-					PlayButton.transform.DOKill();
+					PrivacyButton.transform.DOKill();
 					buttonPressed = true;
 					AudioController.Play("sfx_play_button");
 					break;

@@ -833,7 +833,7 @@ public class EnvironmentMenu : MonoBehaviour
 				.AddParam("productsSpent", new ProductBuilder()
 					.AddVirtualCurrency("krabby_patties", "PREMIUM", Environments[CurrentItem].cost))
 				.AddParam("productsReceived", new ProductBuilder()
-					.AddItem(Environments[CurrentItem].name, "ENVIRONMENT", Environments[CurrentItem].id))
+					.AddItem(Environments[CurrentItem].name, "ENVIRONMENT", 1))
 				.AddParam("transactionType", "PURCHASE")
 				.AddParam("userScore", HSTmp3)
 				.AddParam("userLevel", SaveController.Instance.GetLevel())
@@ -872,7 +872,7 @@ public class EnvironmentMenu : MonoBehaviour
 			UnlockParticle.Play();
 			UnlockText.transform.DOScale(Vector3.one, 0.5f);
 			
-			UnlockText.Color = new Color(255.0f, 255.0f, 255.0f);
+			UnlockText.Color = new Color(1.0f, 1.0f, 1.0f);
 			
 			DOTween.To(() => UnlockText.Color, 
 	           x => UnlockText.Color = x, 
