@@ -32,7 +32,7 @@ public class Bubble : MonoBehaviour
     private float lerpTimer;
 
     Tweener blinkTween = null;
-    Tweener blinkTween2 = null;
+    Tweener highlighterBlinkTween = null;
 
     Tweener volcanoTween = null;
 
@@ -337,10 +337,10 @@ public class Bubble : MonoBehaviour
             blinkTween = null;
         }
 
-        if (blinkTween2 != null)
+        if (highlighterBlinkTween != null)
         {
-            blinkTween2.Kill();
-            blinkTween2 = null;
+            highlighterBlinkTween.Kill();
+            highlighterBlinkTween = null;
         }
 
         if (volcanoTween != null)
@@ -363,7 +363,7 @@ public class Bubble : MonoBehaviour
         if (spriteRenderer != null)
         {
             blinkTween = DOTween.To(() => spriteRenderer.color, x => spriteRenderer.color = x, new Color(1, 1, 1, 0.75f), 0.5f).SetLoops(-1, LoopType.Yoyo);
-            blinkTween2 = DOTween.To(() => highlighter.color, x => highlighter.color = x, new Color(1, 1, 1, 0.75f), 0.5f).SetLoops(-1, LoopType.Yoyo);
+            highlighterBlinkTween = DOTween.To(() => highlighter.color, x => highlighter.color = x, new Color(1, 1, 1, 0.75f), 0.5f).SetLoops(-1, LoopType.Yoyo);
         }
     }
 
@@ -372,8 +372,8 @@ public class Bubble : MonoBehaviour
         blinkTween.Kill();
         blinkTween = null;
 
-        blinkTween2.Kill();
-        blinkTween2 = null;
+        highlighterBlinkTween.Kill();
+        highlighterBlinkTween = null;
 
         UnselectedBubble();
     }

@@ -64,7 +64,7 @@ public class GameplayConstants : MonoBehaviour
 
 		//default values
 		float blockerX = -3.31f;
-		float blockerZ = -2.38339f;
+		float flashingObjectX = -2.38339f;
 		float add = 0;
 				
 		add = 0;
@@ -109,8 +109,8 @@ public class GameplayConstants : MonoBehaviour
 			add = -0.125f;
 		}	
 
-		flashingObjects.Find("Left").localPosition = new Vector3(blockerZ + add, 0f, 0f);
-		flashingObjects.Find("Right").localPosition = new Vector3(-blockerZ - add, 0f, 0f);
+		flashingObjects.Find("Left").localPosition = new Vector3(flashingObjectX + add, 0f, 0f);
+		flashingObjects.Find("Right").localPosition = new Vector3(-flashingObjectX - add, 0f, 0f);
 
 		leftBlocker.transform.position = new Vector3(blockerX + add, -16.26236f, -3.373901f);
 		rightBlocker.transform.position = new Vector3(-blockerX - add, -16.26236f, -3.373901f);

@@ -611,7 +611,7 @@ public class PlayerMenu : MonoBehaviour
 				.AddVirtualCurrency("krabby_patties", "PREMIUM", Players[CurrentItem].cost);
 			var productsReceived = new DeltaDNA.ProductBuilder()
 				.AddItem(Players[CurrentItem].name, "CHARACTER", 1);
-			var @eventBuilder = new DeltaDNA.EventBuilder()
+			var eventBuilder = new DeltaDNA.EventBuilder()
 				.AddParam("productsSpent", productsSpent)
 					.AddParam("productsReceived", productsReceived)
 					.AddParam("transactionType", "PURCHASE")
@@ -619,7 +619,7 @@ public class PlayerMenu : MonoBehaviour
 					.AddParam("userLevel", SaveController.Instance.GetLevel())
 					.AddParam("userXP", SaveController.Instance.GetCurrentPatties())
 					.AddParam("transactionName", "virtual_purchase");
-			DeltaDNA.SDK.Instance.TriggerEvent("transaction", @eventBuilder);
+			DeltaDNA.SDK.Instance.TriggerEvent("transaction", eventBuilder);
 			SaveController.Instance.BoughtItem(true, Players[CurrentItem].cost, Players[CurrentItem].id);
 			KrabbyPattyTotal.Text = SaveController.Instance.GetCurrentPatties().ToString();
 			UsersPlayers = SaveController.Instance.GetUserPlayers();

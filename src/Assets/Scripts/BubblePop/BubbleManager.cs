@@ -379,10 +379,10 @@ public class BubbleManager : MonoBehaviour
 							{
 								selectedKrabbyPatty = true;
 							}
-							List<Bubble> bb = b.GetLongestChain();
-							if(bb.Count > 1)
+							List<Bubble> highlights = b.GetLongestChain();
+							if(highlights.Count > 1)
 							{
-								foreach(Bubble bs in bb)
+								foreach(Bubble bs in highlights)
 								{
 									bs.HighlightBubble();
 								}
@@ -500,8 +500,8 @@ public class BubbleManager : MonoBehaviour
 					selectedKrabbyPatty = true;
 				}
 
-				GameObject line = (GameObject)Instantiate(SelectionDot);
-				selectionDots.Add(line);
+				GameObject dot = (GameObject)Instantiate(SelectionDot);
+				selectionDots.Add(dot);
 
 				if(!selectedKrabbyPatty)
 				{
@@ -533,7 +533,7 @@ public class BubbleManager : MonoBehaviour
 						g.GetComponent<SpriteRenderer>().sprite = KrabbyPattySelectionDot;
 					}
 				}
-				line.transform.position = b.transform.position + bubbleOffset + new Vector3(0f, 0f, -0.1f);
+				dot.transform.position = b.transform.position + bubbleOffset + new Vector3(0f, 0f, -0.1f);
 
 				LineRenderer lr = ((GameObject)Instantiate(SelectionLine)).GetComponent<LineRenderer>();
 				selectionLines.Add(lr);
@@ -1080,7 +1080,7 @@ public class BubbleManager : MonoBehaviour
 	{
 		int amount;
 		List<int> indices = new List<int>();
-		List<Bubble> sandyIndices = new List<Bubble>();
+		List<Bubble> sandyBubbles = new List<Bubble>();
 		switch(player)
 		{
 		case "SpongeBob":
@@ -1132,9 +1132,9 @@ public class BubbleManager : MonoBehaviour
 				while(!foundIndex)
 				{
 					int randBubble = Random.Range(0, bubbles.Count);
-					if(bubbles[randBubble].GetBubbleType() >= (int)GameConstants.BubbleTypes.CharacterA && ! sandyIndices.Contains(bubbles[randBubble]) && bubbles[randBubble] != null && !bubbles[randBubble].GetHeat())
+					if(bubbles[randBubble].GetBubbleType() >= (int)GameConstants.BubbleTypes.CharacterA && ! sandyBubbles.Contains(bubbles[randBubble]) && bubbles[randBubble] != null && !bubbles[randBubble].GetHeat())
 					{
-						sandyIndices.Add(bubbles[randBubble]);
+						sandyBubbles.Add(bubbles[randBubble]);
 						foundIndex = true;
 						GameObject g = (GameObject)Instantiate(SandyActivateParticle);
 						g.transform.position = bubbles[randBubble].transform.position;
@@ -1187,7 +1187,7 @@ public class BubbleManager : MonoBehaviour
 						tmp.GetComponent<PowerUpBubble>().Init((int)GameConstants.BubbleTypes.MagnetPower + type, PowerupBubbleSprites[type]);
 						tmp.GetComponent<PowerUpBubble>().SetSandyBubble();
 						bubbles.Add(tmp.GetComponent<PowerUpBubble>());
-						sandyIndices.Add(tmp.GetComponent<PowerUpBubble>());
+						sandyBubbles.Add(tmp.GetComponent<PowerUpBubble>());
 					}
 				}
 			}

@@ -245,12 +245,12 @@ public class PurchasePopup : MonoBehaviour
 
     private void PurchaseSuccessful(AmazonReceipt transaction)
     {
-        int scoreahh;
-        int levelahh;
-        int xpahh; 
+        int allTime;
+        int weekly;
+        int monthly; 
 
-        SaveController.Instance.GetHighScores(out levelahh, out xpahh, out scoreahh);
-        EventBuilder parammm = new EventBuilder()
+        SaveController.Instance.GetHighScores(out weekly, out monthly, out allTime);
+        EventBuilder transactionEvent = new EventBuilder()
                     .AddParam("productsSpent",
                                 new ProductBuilder().AddRealCurrency(this.currentCurrency,
                                                                         int.Parse(new string((from c in this.purchaseData[this.purchaseIndex - 1, 1] 
@@ -270,11 +270,11 @@ public class PurchasePopup : MonoBehaviour
                     .AddParam("productID", transaction.sku)
                     .AddParam("transactionID", transaction.type)
                     .AddParam("transactionName", "IAP")
-                    .AddParam("userScore", scoreahh)
+                    .AddParam("userScore", allTime)
                     .AddParam("userLevel", SaveController.Instance.GetLevel())
                     .AddParam("userXP", SaveController.Instance.GetCurrentPatties())
                     .AddParam("transactionReceipt", transaction.token);
-        Singleton<SDK>.Instance.TriggerEvent("transaction", parammm);
+        Singleton<SDK>.Instance.TriggerEvent("transaction", transactionEvent);
 
 
         if (Amazon) 
@@ -295,12 +295,12 @@ public class PurchasePopup : MonoBehaviour
 
     private void PurchaseSuccessful(GooglePurchase transaction)
     {
-        int scoreahh;
-        int levelahh;
-        int xpahh;
+        int allTime;
+        int weekly;
+        int monthly;
 
-        SaveController.Instance.GetHighScores(out levelahh, out xpahh, out scoreahh);
-        EventBuilder parammm = new EventBuilder()
+        SaveController.Instance.GetHighScores(out weekly, out monthly, out allTime);
+        EventBuilder transactionEvent = new EventBuilder()
                     .AddParam("productsSpent",
                                 new ProductBuilder().AddRealCurrency(this.currentCurrency,
                                                                         int.Parse(new string((from c in this.purchaseData[this.purchaseIndex - 1, 1]
@@ -319,11 +319,11 @@ public class PurchasePopup : MonoBehaviour
                     .AddParam("productID", transaction.productId)
                     .AddParam("transactionID", transaction.orderId)
                     .AddParam("transactionName", "IAP")
-                    .AddParam("userScore", scoreahh)
+                    .AddParam("userScore", allTime)
                     .AddParam("userLevel", SaveController.Instance.GetLevel())
                     .AddParam("userXP", SaveController.Instance.GetCurrentPatties())
                     .AddParam("transactionReceipt", transaction.purchaseToken);
-        Singleton<SDK>.Instance.TriggerEvent("transaction", parammm);
+        Singleton<SDK>.Instance.TriggerEvent("transaction", transactionEvent);
 
 
         if (Google)

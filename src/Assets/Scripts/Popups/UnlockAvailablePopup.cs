@@ -117,15 +117,15 @@ public class UnlockAvailablePopup : MonoBehaviour
         }
         ObjectCost.Text = SaveController.Instance.GetUnlockInfo(3, SaveController.Instance.GetCurrentNewUnlock());
 
-        int bestStreak;
-        int unlockAmount;
-        int highScore;
-        SaveController.Instance.GetHighScores(out bestStreak, out unlockAmount, out highScore);
+        int weekly;
+        int monthly;
+        int allTime;
+        SaveController.Instance.GetHighScores(out weekly, out monthly, out allTime);
         
         EventBuilder _event = new EventBuilder()
             .AddParam("featureName", featureName)
             .AddParam("featureType", featureType)
-            .AddParam("userScore", highScore)
+            .AddParam("userScore", allTime)
             .AddParam("userLevel", SaveController.Instance.GetLevel())
             .AddParam("userXP", SaveController.Instance.GetCurrentPatties());
         SDK.Instance.TriggerEvent("featureUnlocked", _event);

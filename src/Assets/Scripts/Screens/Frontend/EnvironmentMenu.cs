@@ -823,11 +823,11 @@ public class EnvironmentMenu : MonoBehaviour
 		
 		if(confirmed)
 		{
-			int HSTmp1;
-			int HSTmp2;
-			int HSTmp3;
+			int weekly;
+			int monthly;
+			int allTime;
 						
-			SaveController.Instance.GetHighScores(out HSTmp1, out HSTmp2, out HSTmp3);
+			SaveController.Instance.GetHighScores(out weekly, out monthly, out allTime);
 			
 			EventBuilder builder = new EventBuilder()
 				.AddParam("productsSpent", new ProductBuilder()
@@ -835,7 +835,7 @@ public class EnvironmentMenu : MonoBehaviour
 				.AddParam("productsReceived", new ProductBuilder()
 					.AddItem(Environments[CurrentItem].name, "ENVIRONMENT", 1))
 				.AddParam("transactionType", "PURCHASE")
-				.AddParam("userScore", HSTmp3)
+				.AddParam("userScore", allTime)
 				.AddParam("userLevel", SaveController.Instance.GetLevel())
 				.AddParam("userXP", SaveController.Instance.GetCurrentPatties())
 				.AddParam("transactionName", "virtual_purchase");
