@@ -247,7 +247,7 @@ public class Bubble : MonoBehaviour
             {
                 if (!longestChainCheck.Contains(neighbor) && neighbor != this)
                 {
-                    if (b.GetBubbleType() == neighbor.GetBubbleType() || neighbor.GetBubbleType() < 4)
+                    if (b.GetBubbleType() == neighbor.GetBubbleType() || neighbor.GetBubbleType() < (int)GameConstants.BubbleTypes.MagnetPower)
                     {
                         longestChainCheck.Add(neighbor);
                         GetLongestBubbleNeighbors(neighbor);

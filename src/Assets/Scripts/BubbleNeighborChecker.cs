@@ -14,7 +14,7 @@ public class BubbleNeighborChecker : MonoBehaviour {
 	// Use this for initialization
 	void Start () 
 	{
-        totalCount = 7;
+        totalCount = GameplayConstants.TOTAL_COUNT;
 	}
 
 	// Update is called once per frame
@@ -25,7 +25,7 @@ public class BubbleNeighborChecker : MonoBehaviour {
     {
         parentType = type;
 
-        if(parentType < 7)
+        if(parentType < (int)GameConstants.BubbleTypes.CharacterA)
         {
             specialBubble = true;
         }

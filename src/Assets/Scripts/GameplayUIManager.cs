@@ -512,11 +512,11 @@ public class GameplayUIManager : MonoBehaviour {
 		if(multiplier > 1) {
 			GameObject multiplierScore = (GameObject) Instantiate(MultiplierScore);
 			multiplierScore.transform.position = multiplierPos + new Vector3(0f, 0f, -1f);
-			if(multiplierScore.transform.position.x > 1.923547f - SaveController.Instance.GetScreenOffset()) {
-				multiplierScore.transform.position = new Vector3(1.923547f - SaveController.Instance.GetScreenOffset(), multiplierScore.transform.position.y, multiplierScore.transform.position.z);
+			if(multiplierScore.transform.position.x > GameplayConstants.MULTIPLIER_TEXT_MAX_X - SaveController.Instance.GetScreenOffset()) {
+				multiplierScore.transform.position = new Vector3(GameplayConstants.MULTIPLIER_TEXT_MAX_X - SaveController.Instance.GetScreenOffset(), multiplierScore.transform.position.y, multiplierScore.transform.position.z);
 			}
-			else if(multiplierScore.transform.position.x < -1.923547f + SaveController.Instance.GetScreenOffset()) {
-				multiplierScore.transform.position = new Vector3(-1.923547f + SaveController.Instance.GetScreenOffset(), multiplierScore.transform.position.y, multiplierScore.transform.position.z);
+			else if(multiplierScore.transform.position.x < -GameplayConstants.MULTIPLIER_TEXT_MAX_X + SaveController.Instance.GetScreenOffset()) {
+				multiplierScore.transform.position = new Vector3(-GameplayConstants.MULTIPLIER_TEXT_MAX_X + SaveController.Instance.GetScreenOffset(), multiplierScore.transform.position.y, multiplierScore.transform.position.z);
 			}
 			
 			SpriteText st = multiplierScore.GetComponent<SpriteText>();
@@ -543,11 +543,11 @@ public class GameplayUIManager : MonoBehaviour {
 			
 			GameObject krabbyPattyScore = (GameObject) Instantiate(MultiplierScore);
 			krabbyPattyScore.transform.position = krabbyPattyPos + new Vector3(0f, 0f, -1f);
-			if(krabbyPattyScore.transform.position.x > 1.923547f - SaveController.Instance.GetScreenOffset()) {
-				krabbyPattyScore.transform.position = new Vector3(1.923547f - SaveController.Instance.GetScreenOffset(), krabbyPattyScore.transform.position.y, krabbyPattyScore.transform.position.z);
+			if(krabbyPattyScore.transform.position.x > GameplayConstants.MULTIPLIER_TEXT_MAX_X - SaveController.Instance.GetScreenOffset()) {
+				krabbyPattyScore.transform.position = new Vector3(GameplayConstants.MULTIPLIER_TEXT_MAX_X - SaveController.Instance.GetScreenOffset(), krabbyPattyScore.transform.position.y, krabbyPattyScore.transform.position.z);
 			}
-			else if(krabbyPattyScore.transform.position.x < -1.923547f + SaveController.Instance.GetScreenOffset()) {
-				krabbyPattyScore.transform.position = new Vector3(-1.923547f + SaveController.Instance.GetScreenOffset(), krabbyPattyScore.transform.position.y, krabbyPattyScore.transform.position.z);
+			else if(krabbyPattyScore.transform.position.x < -GameplayConstants.MULTIPLIER_TEXT_MAX_X + SaveController.Instance.GetScreenOffset()) {
+				krabbyPattyScore.transform.position = new Vector3(-GameplayConstants.MULTIPLIER_TEXT_MAX_X + SaveController.Instance.GetScreenOffset(), krabbyPattyScore.transform.position.y, krabbyPattyScore.transform.position.z);
 			}
 			
 			krabbyPattyScore.GetComponent<SpriteText>().Text = score.ToString("#,##0");
@@ -1717,11 +1717,11 @@ public class GameplayUIManager : MonoBehaviour {
 		GameObject multiplierScore = (GameObject) Instantiate(MultiplierScore);
 		multiplierScore.transform.position = pos + new Vector3(0f, 0f, -4f);
 		
-		if(multiplierScore.transform.position.x > 1.923547f - SaveController.Instance.GetScreenOffset()) {
-			multiplierScore.transform.position = new Vector3(1.923547f - SaveController.Instance.GetScreenOffset(), multiplierScore.transform.position.y, multiplierScore.transform.position.z);
+		if(multiplierScore.transform.position.x > GameplayConstants.MULTIPLIER_TEXT_MAX_X - SaveController.Instance.GetScreenOffset()) {
+			multiplierScore.transform.position = new Vector3(GameplayConstants.MULTIPLIER_TEXT_MAX_X - SaveController.Instance.GetScreenOffset(), multiplierScore.transform.position.y, multiplierScore.transform.position.z);
 		}
-		else if(multiplierScore.transform.position.x < -1.923547f + SaveController.Instance.GetScreenOffset()) {
-			multiplierScore.transform.position = new Vector3(-1.923547f + SaveController.Instance.GetScreenOffset(), multiplierScore.transform.position.y, multiplierScore.transform.position.z);
+		else if(multiplierScore.transform.position.x < -GameplayConstants.MULTIPLIER_TEXT_MAX_X + SaveController.Instance.GetScreenOffset()) {
+			multiplierScore.transform.position = new Vector3(-GameplayConstants.MULTIPLIER_TEXT_MAX_X + SaveController.Instance.GetScreenOffset(), multiplierScore.transform.position.y, multiplierScore.transform.position.z);
 		}
 		
 		multiplierScore.GetComponent<SpriteText>().Text = (bubbles.Count * bombScore).ToString("#,##0");

@@ -57,7 +57,7 @@ public class KrabbyPattyBubble : Bubble
         {
             unusedPattyNeighbors.Add(g.GetComponent<Bubble>());
 
-            if(g.GetComponent<Bubble>().GetBubbleType() >= 7)
+            if(g.GetComponent<Bubble>().GetBubbleType() >= (int)GameConstants.BubbleTypes.CharacterA)
             {
                 if (CheckForChains(g.GetComponent<Bubble>()))
                 {

@@ -853,7 +853,7 @@ public class BubbleManager : MonoBehaviour
 				{
 				case "BikiniBottom":
 					{
-						type = Random.Range(0, 3);
+						type = Random.Range(0, GameplayConstants.POWERUP_COUNT);
 						switch(type)
 						{
 						case 0:
@@ -872,7 +872,7 @@ public class BubbleManager : MonoBehaviour
 				
 				case "JellyfishFields":
 					{
-						type = Random.Range(0, 3);
+						type = Random.Range(0, GameplayConstants.POWERUP_COUNT);
 						switch(type)
 						{
 						case 0:
@@ -950,15 +950,15 @@ public class BubbleManager : MonoBehaviour
 				{
 					switch(m)
 					{
-					case 1:
+					case (int)GameConstants.BubbleTypes.MultiplierX2:
 						pop = BubblePopMultiplierX2Particle;
 						x2Bubble = true;
 						break;
-					case 2:
+					case (int)GameConstants.BubbleTypes.MultiplierX4:
 						pop = BubblePopMultiplierX4Particle;
 						x4Bubble = true;
 						break;
-					case 3:
+					case (int)GameConstants.BubbleTypes.MultiplierX6:
 						pop = BubblePopMultiplierX6Particle;
 						x6Bubble = true;
 						break;
@@ -1148,7 +1148,7 @@ public class BubbleManager : MonoBehaviour
 						{
 						case "BikiniBottom":
 							{
-								type = Random.Range(0, 3);
+								type = Random.Range(0, GameplayConstants.POWERUP_COUNT);
 								switch(type)
 								{
 								case 0:
@@ -1167,7 +1167,7 @@ public class BubbleManager : MonoBehaviour
 							
 						case "JellyfishFields":
 							{
-								type = Random.Range(0, 3);
+								type = Random.Range(0, GameplayConstants.POWERUP_COUNT);
 								switch(type)
 								{
 								case 0:
