@@ -889,14 +889,12 @@ public class SaveController : MonoBehaviour
      {
           if (index == 0)
           {
-               Unlocks temp = unlocks[unlockIndex];
-               return temp.id.ToString();
+               return unlocks[unlockIndex].id.ToString();
           }
 
           if (index == 1)
           {
-               Unlocks temp = unlocks[unlockIndex];
-               return temp.type.ToString();
+               return unlocks[unlockIndex].type.ToString();
           }
 
           if (index == 2)
@@ -906,8 +904,7 @@ public class SaveController : MonoBehaviour
 
           if (index == 3)
           {
-               Unlocks temp = unlocks[unlockIndex];
-               return temp.cost.ToString();
+               return unlocks[unlockIndex].cost.ToString();
           }
 
           return string.Empty;

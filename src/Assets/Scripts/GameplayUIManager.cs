@@ -368,7 +368,7 @@ public class GameplayUIManager : MonoBehaviour {
 						resultCountDownList.Add(rcd);
 					}
 					else {
-						((ParticleSystem) CurrentLevelProgressParticle.particleSystem).Stop();
+						CurrentLevelProgressParticle.particleSystem.Stop();
 					}
 					
 					showingLevelScore = false;

@@ -25,7 +25,7 @@ public class MagnetBubble : PowerUpBubble
             {
                 if (b != null)
                 {
-                    b.rigidbody2D.AddForce((Vector3)(transform.position - b.transform.position).normalized * 120);
+                    b.rigidbody2D.AddForce((transform.position - b.transform.position).normalized * 120);
                     b.rigidbody2D.AddForce(new Vector2((Random.value), (Random.value))*20f);
                 }
             }
@@ -34,7 +34,7 @@ public class MagnetBubble : PowerUpBubble
             {
                 if (b2 != null)
                 {
-                    b2.rigidbody2D.AddForce((Vector3)(b2.transform.position - transform.position).normalized * 60);
+                    b2.rigidbody2D.AddForce((b2.transform.position - transform.position).normalized * 60);
 
                 }
             }

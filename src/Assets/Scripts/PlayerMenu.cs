@@ -183,7 +183,6 @@ public class PlayerMenu : MonoBehaviour
 		Players = SaveController.Instance.GetPlayers ();
 		UsersPlayers = SaveController.Instance.GetUserPlayers ();
 		int j = 0;
-		List<int> temp = new List<int> (); 
 		for (int k = (UsersPlayers.Count - 1); k >= 0; k--) 
 		{
 			for (int l = 0; l < Players.Count; l++)

@@ -1404,7 +1404,6 @@ public class BubbleManager : MonoBehaviour
 
 	public void VolcanoSauceDestroyBubble(Bubble b)
 	{
-		int counter = 0;
 		int type = b.GetBubbleType();
 		if(b is KrabbyPattyBubble)
 		{
@@ -1456,7 +1455,6 @@ public class BubbleManager : MonoBehaviour
 		b.Matched();
 		bubbles.Remove(b);
 		Destroy(b.gameObject);
-		counter++;
 
 		gameplayUIManager.AddVolcanoSauceScore(type);
 
