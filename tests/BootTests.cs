@@ -3,7 +3,7 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// the boot (job 1), free Krabby Patties after days away (13), the app to the background and back (14),
+// the boot, free Krabby Patties after days away, the app to the background and back,
 // and the rules under them: the free patties by days away, the weekly and monthly high score resets
 public class BootTests
 {

@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// the title screen and the three selection screens (jobs 2-5), the unlock thresholds and the boost costs
+// the title screen and the three selection screens, the unlock thresholds and the boost costs
 public class MenuTests
 {
 	[Fact]

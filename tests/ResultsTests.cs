@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Pause (job 9), the results (10), and the experience and levels they rest on
+// Pause, the results, and the experience and levels they rest on
 public class ResultsTests
 {
 	static string Text(string output, string name)

@@ -236,7 +236,7 @@ public static class Field
 	}
 }
 
-// the round (job 6), the special bubbles (7), the power players (8), and the chain, score and timer rules
+// the round, the special bubbles, the power players, and the chain, score and timer rules
 public class RoundTests
 {
 	static List<Bubble> Blinking()
